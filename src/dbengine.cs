@@ -1,0 +1,265 @@
+using System;
+using System.Collections;
+using System.ComponentModel;
+using System.Data;
+using System.Diagnostics;
+using System.Web;
+using System.Web.Services;
+using System.Data.SqlClient;
+
+
+namespace dbengine
+{
+	/// <summary>
+	/// The namespace identifies this service's messages in its WSDL; clients generated against it
+	/// depend on this value.
+	/// </summary>
+	[WebService(Namespace="http://webservices.example/deptdb/webservices/")]
+	public class dbengine : System.Web.Services.WebService
+	{
+		/// <summary>
+		/// A single connection is opened and closed around each query below, so it is never left
+		/// open between steps.
+		/// </summary>
+		SqlConnection dbConnection=new SqlConnection("Data Source=db.example;uid=<user>;pwd=<password>;Database=Deptdb");
+		private System.ComponentModel.IContainer components = null;
+		public dbengine()
+		{
+			//CODEGEN: This call is required by the ASP.NET Web Services Designer
+			InitializeComponent();
+		}
+
+		#region Component Designer generated code
+		
+		private void InitializeComponent()
+		{
+		}
+
+		// Dispose of resources
+		protected override void Dispose( bool disposing )
+		{
+			if(disposing && components != null)
+			{
+				components.Dispose();
+			}
+			base.Dispose(disposing);		
+		}
+		#endregion
+		[WebMethod]
+		public string get_shortest_path(string start, string end)
+		{
+			DataTable dbTable;
+			int rowIndex=0, totalRows=0;
+			string shortest_path="", sqlCommand="";
+			// Node numbers from the database index dist, prev and tufaash directly, so they must
+			// lie in 0..114. A larger number throws, and the catch turns that into an error
+			// string.
+			int num_nodes=115;
+			Queue shortest_path_queue=new Queue();
+            Queue temp_queue = new Queue();
+			
+			// if start and end are not null
+			if(start!="" && end !="")
+			{
+				int[] dist=new int[num_nodes];
+				int[] prev=new int[num_nodes];
+				// tufaash holds node numbers in sorted order, and tufaash_dist holds their
+				// distances at the same positions. Both are sized twice num_nodes, and only the
+				// first num_nodes slots are filled here.
+				int[] tufaash=new int[num_nodes*2];
+				int[] tufaash_dist=new int[num_nodes*2];
+				int source, destination;
+				int min;
+				int count=0;
+				int temp, i, j;
+
+				// initialize the distances
+				for(i=0;i<num_nodes;i++)
+				{
+					// 9999 marks an unreached node. A route longer than this can never relax a
+					// distance.
+					dist[i]=9999;
+					prev[i]=-1;
+					tufaash[i]=i;
+                    temp_queue.Enqueue(i);
+				}
+				
+				try
+				{
+					// retrieve node_index for node-source name
+					dbConnection.Open();
+					sqlCommand="SELECT * FROM nodes WHERE node_name = @node_name";
+					SqlDataAdapter myCommand=new SqlDataAdapter(sqlCommand,dbConnection);
+					// A null name passes the check above and is sent as DBNull. That matches no
+					// row, so Rows[0] throws and the catch returns an error.
+					myCommand.SelectCommand.Parameters.Add("@node_name", SqlDbType.NVarChar).Value=(object)start ?? DBNull.Value;
+					DataSet ds=new DataSet();
+					myCommand.Fill(ds, "prog");
+					dbTable=ds.Tables["prog"];
+					rowIndex=0;
+					totalRows=dbTable.Rows.Count;
+					source=int.Parse(dbTable.Rows[rowIndex]["node"].ToString());
+					dist[source]=0;
+					dbConnection.Close();
+
+					// retrieve node_index for node-destination name
+					dbConnection.Open();
+					sqlCommand="SELECT * FROM nodes WHERE node_name = @node_name";
+					SqlDataAdapter myCommand1=new SqlDataAdapter(sqlCommand,dbConnection);
+					myCommand1.SelectCommand.Parameters.Add("@node_name", SqlDbType.NVarChar).Value=(object)end ?? DBNull.Value;
+					// Clear empties the rows so this Fill reuses the "prog" table instead of
+					// appending to the source lookup.
+					ds.Clear();
+					myCommand1.Fill(ds, "prog");
+					dbTable=ds.Tables["prog"];
+					rowIndex=0;
+					totalRows=dbTable.Rows.Count;
+					destination=int.Parse(dbTable.Rows[rowIndex]["node"].ToString());
+					dbConnection.Close();
+
+					// These distances follow their nodes through every swap, so they are indexed
+					// by sorted position, not by node number.
+					for(i=0;i<dist.GetUpperBound(0);i++)
+						tufaash_dist[i]=dist[i];
+
+					while(temp_queue.Count!=0)
+					{
+						count=count+1;
+
+						// sort the tufaash
+						for (i=count;i<num_nodes;i++)
+						{
+							for(j=count;j<num_nodes-1;j++)
+							{
+								if(tufaash_dist[j]>tufaash_dist[j+1])
+								{
+									temp=tufaash_dist[j+1];
+									tufaash_dist[j+1]=tufaash_dist[j];
+									tufaash_dist[j]=temp;
+									temp=tufaash[j+1];
+									tufaash[j+1]=tufaash[j];
+									tufaash[j]=temp;
+								}
+							}
+						}
+
+						// pick the node with lowest dist
+						if(count>1)
+							min=tufaash[count+1];
+						else
+							min=tufaash[count];
+				
+						// see if we have reached destination node
+						if(min==destination)
+						{
+							// The path is rebuilt from prev, walking back from the destination.
+							// The returned list therefore runs end first, e.g. "7,3,0" for a route
+							// 0->3->7.
+							shortest_path_queue.Clear();
+							destination=min;
+
+							// loop till destination is not reached
+							while(destination!=-1)
+							{
+								// The Contains check keeps a node from appearing twice if prev
+								// links loop.
+								if(!shortest_path_queue.Contains(destination))
+									shortest_path_queue.Enqueue(destination);
+								destination=prev[destination];
+							}
+
+							// form the shortest path
+							shortest_path="";
+							string comma="";
+							while(shortest_path_queue.Count!=0)
+							{
+								shortest_path=shortest_path+comma+shortest_path_queue.Dequeue();
+								comma=",";
+							}
+							// return shortest path
+							return shortest_path;
+						}
+
+						// else continue with the process
+						if(!shortest_path_queue.Contains(min))
+							shortest_path_queue.Enqueue(min);
+
+						// remove the element from temp queue
+                        while (temp_queue.Count != 0)
+                            temp_queue.Dequeue();
+
+						// cache the elements inside the temp queue
+						// ignore a node when it is the node whose adjacent nodes need to be updated
+						// as it will update it's own distance which needs to be zero
+						for(i=1;i<num_nodes;i++)
+						{
+							if(i==min)
+								continue;
+                            temp_queue.Enqueue(i);
+						}
+
+						// retrieve the adjacent edges
+						sqlCommand="SELECT * FROM edges WHERE start_node = "+min;
+						dbConnection.Open();
+						SqlDataAdapter myCommand2=new SqlDataAdapter(sqlCommand,dbConnection);
+						ds.Clear();
+						myCommand2.Fill(ds, "prog");
+						dbConnection.Close();
+						dbTable=ds.Tables["prog"];
+						rowIndex=0;
+						totalRows=dbTable.Rows.Count;
+
+						// cycle the result set
+						int min_node=0, cur_node=0;
+						while(rowIndex<totalRows)
+						{
+							// find the min dist node
+							int ftemp;
+							ftemp=1;
+							if(ftemp<num_nodes)
+							{
+								// This finds the sorted position of end_node, because tufaash_dist
+								// must be addressed by position.
+								while(tufaash[ftemp]!=int.Parse(dbTable.Rows[rowIndex]["end_node"].ToString()) && ftemp<num_nodes)
+									ftemp++;
+							}
+							min_node=ftemp;
+						
+							// find the distance of current node in the dist
+							ftemp=1;
+							while(tufaash[ftemp]!=min)
+								ftemp++;
+							cur_node=ftemp;
+
+							// ignore the node if node is same as prev of min node
+							if(prev[min]==int.Parse(dbTable.Rows[rowIndex]["end_node"].ToString()))
+								rowIndex=rowIndex+1;
+							else
+							{
+								// check for the minimum
+								if(tufaash_dist[min_node]>tufaash_dist[cur_node]+int.Parse(dbTable.Rows[rowIndex]["weight"].ToString()))
+								{
+									tufaash_dist[min_node]=tufaash_dist[cur_node]+int.Parse(dbTable.Rows[rowIndex]["weight"].ToString());
+									// prev is indexed by node number, unlike tufaash_dist.
+									prev[int.Parse(dbTable.Rows[rowIndex]["end_node"].ToString())]=min;
+								}
+								rowIndex=rowIndex+1;
+							}
+						}
+					}
+				}
+				catch(Exception e)
+				{
+					// Errors are returned as text rather than thrown, so callers always receive a
+					// string.
+					return "Can't Execute Command: "+sqlCommand+"<p><p>Error: "+e.StackTrace.ToString()+"<p><p>"+e.ToString();
+				}
+
+			}
+			// This is reached only when start or end is empty.
+			return "Failure: Input Parameter Null";
+
+		}
+
+	}
+}
