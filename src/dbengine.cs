@@ -21,7 +21,7 @@ namespace dbengine
 		/// A single connection is opened and closed around each query below, so it is never left
 		/// open between steps.
 		/// </summary>
-		SqlConnection dbConnection=new SqlConnection("Data Source=db.example;uid=<user>;pwd=<password>;Database=Deptdb");
+		SqlConnection dbConnection=new SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["Deptdb"].ConnectionString);
 		private System.ComponentModel.IContainer components = null;
 		public dbengine()
 		{
@@ -119,7 +119,7 @@ namespace dbengine
 
 					// These distances follow their nodes through every swap, so they are indexed
 					// by sorted position, not by node number.
-					for(i=0;i<dist.GetUpperBound(0);i++)
+					for(i=0;i<=dist.GetUpperBound(0);i++)
 						tufaash_dist[i]=dist[i];
 
 					while(temp_queue.Count!=0)
@@ -144,10 +144,7 @@ namespace dbengine
 						}
 
 						// pick the node with lowest dist
-						if(count>1)
-							min=tufaash[count+1];
-						else
-							min=tufaash[count];
+						min=tufaash[count];
 				
 						// see if we have reached destination node
 						if(min==destination)
