@@ -63,11 +63,11 @@ class tds_server
 					else
 					{
 						// sp_executesql: the statement, its declarations, then the named values
-						r.ReadBytes(6);
+						r.ReadBytes(6);	// 0xFFFF, proc id, option flags
 						for(int i=0;r.BaseStream.Position<message.Length;i++)
 						{
 							string name=new string(r.ReadChars(r.ReadByte()));
-							r.ReadBytes(9);
+							r.ReadBytes(9);	// status, then NVARCHAR's TYPE_INFO
 							int length=r.ReadUInt16();
 							string value=length==0xFFFF ? null : new string(r.ReadChars(length/2));
 							if(i==0)
