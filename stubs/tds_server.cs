@@ -92,6 +92,7 @@ class tds_server
 	static void write_result(BinaryWriter w, SqliteDataReader reader)
 	{
 		int columns=reader.FieldCount;
+		bool[] text=new bool[columns];
 		w.Write((byte)0x81);
 		w.Write((short)columns);
 		for(int i=0;i<columns;i++)
@@ -99,7 +100,8 @@ class tds_server
 			// user type, then flags: nullable, so that every int comes as INTN with its length
 			w.Write(0);
 			w.Write((short)1);
-			if(reader.GetFieldType(i)==typeof(string))
+			text[i]=reader.GetFieldType(i)==typeof(string);
+			if(text[i])
 			{
 				w.Write(new byte[] {0xE7, 0x40, 0x1F});
 				w.Write(collation);
@@ -114,10 +116,11 @@ class tds_server
 			w.Write((byte)0xD1);
 			for(int i=0;i<columns;i++)
 			{
-				if(reader.GetFieldType(i)==typeof(string))
+				if(text[i])
 				{
-					w.Write((short)(reader.GetString(i).Length*2));
-					w.Write(reader.GetString(i).ToCharArray());
+					string value=reader.GetString(i);
+					w.Write((short)(value.Length*2));
+					w.Write(value.ToCharArray());
 				}
 				else
 				{
