@@ -32,7 +32,9 @@ check "empty start" "$(curl -s "$url/get_shortest_path?start=&end=Lab")" ">Failu
 check "empty end" "$(soap '<start>Entrance</start><end></end>')" ">Failure: Input Parameter Null<"
 # 10 direct, 5 through the Hall (node 114)
 check "cheapest route, end first" "$(soap '<start>Entrance</start><end>Lab</end>')" ">3,114,1<"
-check "name not in nodes" "$(soap '<start>Nowhere</start><end>Lab</end>')" ">Can't Execute Command: SELECT * FROM nodes WHERE node_name = @node_name"
+check "no route" "$(soap '<start>Entrance</start><end>Store</end>')" "<get_shortest_pathResult />"
+# the command alone, without the exception
+check "name not in nodes" "$(soap '<start>Nowhere</start><end>Lab</end>')" ">Can't Execute Command: SELECT * FROM nodes WHERE node_name = @node_name<"
 check "no start element, sent as NULL" "$(soap '<end>Lab</end>')" ">Can't Execute Command: SELECT * FROM nodes WHERE node_name = @node_name"
 echo "$passed passed, $failed failed"
 [ $failed -eq 0 ]

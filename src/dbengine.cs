@@ -145,6 +145,9 @@ namespace dbengine
 
 						// pick the node with lowest dist
 						min=tufaash[count];
+						// the nearest node left is unreached (9999), so no route leads to the end
+						if(tufaash_dist[count]==9999)
+							return "";
 				
 						// see if we have reached destination node
 						if(min==destination)
@@ -155,8 +158,8 @@ namespace dbengine
 							shortest_path_queue.Clear();
 							destination=min;
 
-							// loop till destination is not reached
-							while(destination!=-1)
+							// loop till destination is not reached, or till a node comes round again
+							while(destination!=-1 && !shortest_path_queue.Contains(destination))
 							{
 								// The Contains check keeps a node from appearing twice if prev
 								// links loop.
@@ -245,11 +248,12 @@ namespace dbengine
 						}
 					}
 				}
-				catch(Exception e)
+				catch(Exception)
 				{
 					// Errors are returned as text rather than thrown, so callers always receive a
-					// string.
-					return "Can't Execute Command: "+sqlCommand+"<p><p>Error: "+e.StackTrace.ToString()+"<p><p>"+e.ToString();
+					// string. It names the command, not the exception.
+					dbConnection.Close();
+					return "Can't Execute Command: "+sqlCommand;
 				}
 
 			}
