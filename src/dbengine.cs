@@ -158,13 +158,14 @@ namespace dbengine
 							shortest_path_queue.Clear();
 							destination=min;
 
-							// loop till destination is not reached, or till a node comes round again
-							while(destination!=-1 && !shortest_path_queue.Contains(destination))
+							// loop till destination is not reached
+							while(destination!=-1)
 							{
-								// The Contains check keeps a node from appearing twice if prev
-								// links loop.
-								if(!shortest_path_queue.Contains(destination))
-									shortest_path_queue.Enqueue(destination);
+								// The Contains check ends the walk if prev links loop, so no node
+								// appears twice.
+								if(shortest_path_queue.Contains(destination))
+									break;
+								shortest_path_queue.Enqueue(destination);
 								destination=prev[destination];
 							}
 
