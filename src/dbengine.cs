@@ -51,7 +51,7 @@ namespace dbengine
 			DataTable dbTable;
 			int rowIndex=0, totalRows=0;
 			string shortest_path="", sqlCommand="";
-			// Node numbers from the database index dist, prev and tufaash directly, so they must
+			// Node numbers from the database index dist, prev and sorted_nodes directly, so they must
 			// lie in 0..114. A larger number throws, and the catch turns that into an error
 			// string.
 			int num_nodes=115;
@@ -63,11 +63,11 @@ namespace dbengine
 			{
 				int[] dist=new int[num_nodes];
 				int[] prev=new int[num_nodes];
-				// tufaash holds node numbers in sorted order, and tufaash_dist holds their
+				// sorted_nodes holds node numbers in sorted order, and sorted_dist holds their
 				// distances at the same positions. Both are sized twice num_nodes, and only the
 				// first num_nodes slots are filled here.
-				int[] tufaash=new int[num_nodes*2];
-				int[] tufaash_dist=new int[num_nodes*2];
+				int[] sorted_nodes=new int[num_nodes*2];
+				int[] sorted_dist=new int[num_nodes*2];
 				int source, destination;
 				int min;
 				int count=0;
@@ -80,7 +80,7 @@ namespace dbengine
 					// distance.
 					dist[i]=9999;
 					prev[i]=-1;
-					tufaash[i]=i;
+					sorted_nodes[i]=i;
                     temp_queue.Enqueue(i);
 				}
 				
@@ -120,33 +120,33 @@ namespace dbengine
 					// These distances follow their nodes through every swap, so they are indexed
 					// by sorted position, not by node number.
 					for(i=0;i<=dist.GetUpperBound(0);i++)
-						tufaash_dist[i]=dist[i];
+						sorted_dist[i]=dist[i];
 
 					while(temp_queue.Count!=0)
 					{
 						count=count+1;
 
-						// sort the tufaash
+						// sort the nodes by dist
 						for (i=count;i<num_nodes;i++)
 						{
 							for(j=count;j<num_nodes-1;j++)
 							{
-								if(tufaash_dist[j]>tufaash_dist[j+1])
+								if(sorted_dist[j]>sorted_dist[j+1])
 								{
-									temp=tufaash_dist[j+1];
-									tufaash_dist[j+1]=tufaash_dist[j];
-									tufaash_dist[j]=temp;
-									temp=tufaash[j+1];
-									tufaash[j+1]=tufaash[j];
-									tufaash[j]=temp;
+									temp=sorted_dist[j+1];
+									sorted_dist[j+1]=sorted_dist[j];
+									sorted_dist[j]=temp;
+									temp=sorted_nodes[j+1];
+									sorted_nodes[j+1]=sorted_nodes[j];
+									sorted_nodes[j]=temp;
 								}
 							}
 						}
 
 						// pick the node with lowest dist
-						min=tufaash[count];
+						min=sorted_nodes[count];
 						// the nearest node left is unreached (9999), so no route leads to the end
-						if(tufaash_dist[count]==9999)
+						if(sorted_dist[count]==9999)
 							return "";
 				
 						// see if we have reached destination node
@@ -219,16 +219,16 @@ namespace dbengine
 							ftemp=1;
 							if(ftemp<num_nodes)
 							{
-								// This finds the sorted position of end_node, because tufaash_dist
+								// This finds the sorted position of end_node, because sorted_dist
 								// must be addressed by position.
-								while(tufaash[ftemp]!=int.Parse(dbTable.Rows[rowIndex]["end_node"].ToString()) && ftemp<num_nodes)
+								while(sorted_nodes[ftemp]!=int.Parse(dbTable.Rows[rowIndex]["end_node"].ToString()) && ftemp<num_nodes)
 									ftemp++;
 							}
 							min_node=ftemp;
 						
 							// find the distance of current node in the dist
 							ftemp=1;
-							while(tufaash[ftemp]!=min)
+							while(sorted_nodes[ftemp]!=min)
 								ftemp++;
 							cur_node=ftemp;
 
@@ -238,10 +238,10 @@ namespace dbengine
 							else
 							{
 								// check for the minimum
-								if(tufaash_dist[min_node]>tufaash_dist[cur_node]+int.Parse(dbTable.Rows[rowIndex]["weight"].ToString()))
+								if(sorted_dist[min_node]>sorted_dist[cur_node]+int.Parse(dbTable.Rows[rowIndex]["weight"].ToString()))
 								{
-									tufaash_dist[min_node]=tufaash_dist[cur_node]+int.Parse(dbTable.Rows[rowIndex]["weight"].ToString());
-									// prev is indexed by node number, unlike tufaash_dist.
+									sorted_dist[min_node]=sorted_dist[cur_node]+int.Parse(dbTable.Rows[rowIndex]["weight"].ToString());
+									// prev is indexed by node number, unlike sorted_dist.
 									prev[int.Parse(dbTable.Rows[rowIndex]["end_node"].ToString())]=min;
 								}
 								rowIndex=rowIndex+1;
