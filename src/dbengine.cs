@@ -211,10 +211,9 @@ namespace dbengine
 						totalRows=dbTable.Rows.Count;
 
 						// cycle the result set
-						int min_node=0, cur_node=0;
+						int end_pos=0, min_pos=0;
 						while(rowIndex<totalRows)
 						{
-							// find the min dist node
 							int ftemp;
 							ftemp=1;
 							if(ftemp<num_nodes)
@@ -224,13 +223,13 @@ namespace dbengine
 								while(sorted_nodes[ftemp]!=int.Parse(dbTable.Rows[rowIndex]["end_node"].ToString()) && ftemp<num_nodes)
 									ftemp++;
 							}
-							min_node=ftemp;
+							end_pos=ftemp;
 						
 							// find the distance of current node in the dist
 							ftemp=1;
 							while(sorted_nodes[ftemp]!=min)
 								ftemp++;
-							cur_node=ftemp;
+							min_pos=ftemp;
 
 							// ignore the node if node is same as prev of min node
 							if(prev[min]==int.Parse(dbTable.Rows[rowIndex]["end_node"].ToString()))
@@ -238,9 +237,9 @@ namespace dbengine
 							else
 							{
 								// check for the minimum
-								if(sorted_dist[min_node]>sorted_dist[cur_node]+int.Parse(dbTable.Rows[rowIndex]["weight"].ToString()))
+								if(sorted_dist[end_pos]>sorted_dist[min_pos]+int.Parse(dbTable.Rows[rowIndex]["weight"].ToString()))
 								{
-									sorted_dist[min_node]=sorted_dist[cur_node]+int.Parse(dbTable.Rows[rowIndex]["weight"].ToString());
+									sorted_dist[end_pos]=sorted_dist[min_pos]+int.Parse(dbTable.Rows[rowIndex]["weight"].ToString());
 									// prev is indexed by node number, unlike sorted_dist.
 									prev[int.Parse(dbTable.Rows[rowIndex]["end_node"].ToString())]=min;
 								}
